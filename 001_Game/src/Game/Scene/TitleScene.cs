@@ -486,7 +486,7 @@ namespace Game.Scene
 			ShowNowLoading(false);
 		}
 
-		private void OnRequestFacebookUserInfo(FacebookResponseDataElements.ResponseUserInfo response) {
+		private void OnRequestFacebookUserInfo(Game.VO.FacebookResponseDataElements.ResponseUserInfo response) {
 			// Facebookユーザー情報取得成功
 			m_userProxy.RequestLinkFacebook(response.id, response.picture.data.url, OnRequestLinkFacebook, OnErrorRequestLinkFacebook);
 		}

@@ -1,0 +1,69 @@
+using System;
+using UnityEngine;
+
+namespace Game.Common
+{
+	/// <summary>
+	/// Reports the phases of a touch (the pointer's button 0) to its handlers.
+	/// </summary>
+	public class TouchListener : MonoBehaviour
+	{
+		private static bool s_touchesEnabled = true;
+
+		private bool m_touchEnabled = true;
+		private bool m_useWorldPoint;
+		private Action<Vector2> m_onTouchBegan;
+		private Action<Vector2> m_onTouchMoved;
+		private Action<Vector2> m_onTouchEnded;
+		private Action<Vector2> m_onTouchCanceled;
+
+		public static TouchListener Build (string name)
+		{
+			return new GameObject (name).AddComponent<TouchListener> ();
+		}
+
+		/// <summary>
+		/// Gives the touches back to every listener.
+		/// </summary>
+		public static void EnabledTouches ()
+		{
+			s_touchesEnabled = true;
+		}
+
+		public static void DisabledTouches ()
+		{
+			s_touchesEnabled = false;
+		}
+
+		public void UseWorldPoint ()
+		{
+			m_useWorldPoint = true;
+		}
+
+		public Action<Vector2> SetTouchBegan {
+			set { m_onTouchBegan = value; }
+		}
+
+		public Action<Vector2> SetTouchMoved {
+			set { m_onTouchMoved = value; }
+		}
+
+		public Action<Vector2> SetTouchEnded {
+			set { m_onTouchEnded = value; }
+		}
+
+		public Action<Vector2> SetTouchCanceled {
+			set { m_onTouchCanceled = value; }
+		}
+
+		public void DisabledTouch ()
+		{
+			m_touchEnabled = false;
+		}
+
+		public void EnabledTouch ()
+		{
+			m_touchEnabled = true;
+		}
+	}
+}
