@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -16,6 +18,7 @@ namespace Game.Tests
 	public sealed class TestGame : IDisposable
 	{
 		private static bool s_scenesRegistered;
+		private static Dictionary<FieldInfo, object> s_initialStatics;
 
 		public GameServer.GameServer Server = new GameServer.GameServer (0);
 
@@ -36,18 +39,22 @@ namespace Game.Tests
 		public void Restart ()
 		{
 			Host.Reset ();
-			foreach (Type type in typeof (Game.Scene.BaseScene).Assembly.GetTypes ()) {
-				if (type.ContainsGenericParameters) {
-					continue;
-				}
-				foreach (FieldInfo field in type.GetFields (BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)) {
-					if (!field.IsLiteral && !field.IsInitOnly) {
-						field.SetValue (null, field.FieldType.IsValueType ? Activator.CreateInstance (field.FieldType) : null);
+			if (s_initialStatics == null) {
+				s_initialStatics = new Dictionary<FieldInfo, object> ();
+				foreach (Type type in typeof (Game.Scene.BaseScene).Assembly.GetTypes ()) {
+					if (type.ContainsGenericParameters) {
+						continue;
+					}
+					RuntimeHelpers.RunClassConstructor (type.TypeHandle);
+					foreach (FieldInfo field in type.GetFields (BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)) {
+						if (!field.IsLiteral && !field.IsInitOnly) {
+							s_initialStatics [field] = field.GetValue (null);
+						}
 					}
 				}
-				if (type.TypeInitializer != null) {
-					type.TypeInitializer.Invoke (null, null);
-				}
+			}
+			foreach (var initial in s_initialStatics) {
+				initial.Key.SetValue (null, initial.Value);
 			}
 			Game.Common.GameUrls.SetConnectionServerUrl (Server.Url + "/connection");
 		}

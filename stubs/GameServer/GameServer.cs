@@ -208,7 +208,11 @@ namespace GameServer
 				return new { version = int.Parse((string)data["resource_version"]), bundles = data["download_bundles"] };
 			if (rest.StartsWith("bundles/"))
 			{
+				// Bundles lie under the resource version's folder.
 				string name = rest.Substring("bundles/".Length);
+				string version = (string)data["resource_version"] + "/";
+				if (name.StartsWith(version))
+					name = name.Substring(version.Length);
 				if (bundles.TryGetValue(name, out var json))
 					return JsonNode.Parse(json);
 				return data["bundles"][name] ?? new JsonObject();

@@ -87,12 +87,15 @@ namespace Game.Model
 			SaveUser ();
 		}
 
+		/// <summary>
+		/// The language of the user kept on this device (the default language for a new one).
+		/// </summary>
 		public LanguageMasterVO.LANGUAGE GetOwnLanguage ()
 		{
-			if (m_user != null) {
-				return (LanguageMasterVO.LANGUAGE)m_user.GetLanguage ();
+			if (m_user == null) {
+				LoadUser ();
 			}
-			return (LanguageMasterVO.LANGUAGE)PlayerPrefs.GetInt (s_defaultLanguageKey, 0);
+			return (LanguageMasterVO.LANGUAGE)m_user.GetLanguage ();
 		}
 
 		public void UpdateDefaultLanguage (int language)
