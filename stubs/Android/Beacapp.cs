@@ -50,7 +50,7 @@ namespace Android.Java
 		public static int stopScan() { Scanning = false; return 0; }
 		public static int setAdditionalLog(string log) { return 0; }
 		public static int sendCustomLog(string log) { return 0; }
-		public static int clearActivationData() { return 0; }
+		public static int clearActivationData() { Scanning = false; return 0; }
 
 		// A beacon event reaching the device: handed to the fire listener as JSON text while scanning.
 		public static void RaiseBeaconEvent(string json)

@@ -17,7 +17,7 @@ namespace UnityEngine
 		public static readonly List<string> OpenedURLs = new List<string>();
 		public static bool QuitCalled;
 
-		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
+		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 		public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "unity-standin");
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static string version { get; set; } = "1.0.0";
@@ -110,6 +110,12 @@ namespace UnityEngine
 	public static class Input
 	{
 		public static bool GetKeyDown(KeyCode key) { return Host.keysDown.Contains(key); }
+
+		// The pointer (button 0 only) as the host set it before the frame: Down and Up in the first frame of a change.
+		public static bool GetMouseButtonDown(int button) { return button == 0 && Host.pointerDown && !Host.pointerWasDown; }
+		public static bool GetMouseButton(int button) { return button == 0 && Host.pointerDown; }
+		public static bool GetMouseButtonUp(int button) { return button == 0 && !Host.pointerDown && Host.pointerWasDown; }
+		public static Vector3 mousePosition { get { return Host.pointer; } }
 	}
 
 	// Simulated time: a fixed step of 1/60 s a frame.

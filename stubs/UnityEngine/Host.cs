@@ -21,7 +21,8 @@ namespace UnityEngine
 		static readonly List<Action> posted = new List<Action>();
 		static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
 		static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
-		internal static bool inFrame;
+		internal static bool inFrame, pointerDown, pointerWasDown, pointerNext;
+		internal static Vector2 pointer, pointerNextPosition;
 		internal static int frameCount;
 
 		internal static double Now { get { return frameCount / 60.0; } }
@@ -36,6 +37,9 @@ namespace UnityEngine
 			frameCount++;
 			keysDown.UnionWith(keysNext);
 			keysNext.Clear();
+			pointerWasDown = pointerDown;
+			pointerDown = pointerNext;
+			pointer = pointerNextPosition;
 			inFrame = true;
 			try
 			{
@@ -110,6 +114,13 @@ namespace UnityEngine
 
 		public static void PressKey(KeyCode key) { keysNext.Add(key); }
 
+		// The pointer (a finger or the mouse's button 0) as the next frame sees it.
+		public static void SetPointer(bool down, Vector2 position)
+		{
+			pointerNext = down;
+			pointerNextPosition = position;
+		}
+
 		public static GameObject LoadDescription(string json) { return Prefab.Load(json); }
 
 		public static void Reset()
@@ -124,6 +135,7 @@ namespace UnityEngine
 			sceneOps.Clear();
 			keysDown.Clear();
 			keysNext.Clear();
+			pointerDown = pointerWasDown = pointerNext = false;
 			Http.jobs.Clear();
 			ActiveScene = "";
 			frameCount = 0;
@@ -131,6 +143,7 @@ namespace UnityEngine
 			Application.OpenedURLs.Clear();
 			Application.QuitCalled = false;
 			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+			Application.platform = RuntimePlatform.Android;
 			Handheld.PlayedMovies.Clear();
 		}
 
