@@ -30,6 +30,14 @@ namespace Example
 			using (var server = new GameServer.GameServer (port)) {
 				Application.persistentDataPath = Path.Combine (Path.GetTempPath (), "game-example-" + Guid.NewGuid ().ToString ("N"));
 				Scenes.Register ();
+				// `-- comeback`: this start is a comeback login, for the home's comeback bonus.
+				if (Array.IndexOf (args, "comeback") >= 0) {
+					server.LoginBonus = GameServer.LoginBonus.Week ("comeback", 3);
+				}
+				// The store prices the store masters' products, like the real store.
+				UnityEngine.Purchasing.StoreCatalogue.SetPrice ("jp.example.gem001", 120m, "¥120", "JPY");
+				UnityEngine.Purchasing.StoreCatalogue.SetPrice ("jp.example.gem002", 600m, "¥600", "JPY");
+				UnityEngine.Purchasing.StoreCatalogue.SetPrice ("jp.example.gem100", 1200m, "¥1,200", "JPY");
 				SceneManager.LoadSceneAsync ("Title");
 				Host.RunFrames (60);
 				string line;
@@ -138,7 +146,8 @@ namespace Example
 			Selectable selectable = transform.GetComponent<Selectable> ();
 			Console.WriteLine (new string (' ', depth * 2) + transform.name
 				+ ((text != null) ? " \"" + text.text + "\"" : "")
-				+ ((selectable != null && !selectable.interactable) ? " (not interactable)" : ""));
+				+ ((selectable != null && !selectable.interactable) ? " (not interactable)" : "")
+				+ ((transform.localScale.x != 1f) ? " (x scale " + transform.localScale.x + ")" : ""));
 			foreach (Transform child in transform) {
 				Print (child, depth + 1);
 			}

@@ -29,6 +29,10 @@ namespace Game.Tests
 				s_scenesRegistered = true;
 			}
 			Application.persistentDataPath = Path.Combine (Path.GetTempPath (), "game-tests-" + Guid.NewGuid ().ToString ("N"));
+			Facebook.Unity.FB.ResetStandIn ();
+			GooglePlayGames.PlayGamesPlatform.ResetStandIn ();
+			Android.Java.Device.ResetStandIn ();
+			UnityEngine.Purchasing.StoreCatalogue.Clear ();
 			Restart ();
 		}
 

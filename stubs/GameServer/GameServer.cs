@@ -22,6 +22,8 @@ namespace GameServer
 		public Campaign Campaign;
 		public LoginBonus LoginBonus = LoginBonus.Week("normal", 1);
 		public List<string> Requests = new List<string>();
+		// The master rows /api/masters answers; a test may change them (holding Gate).
+		public JsonNode MasterRows { get { return data["masters"]; } }
 
 		public int Port { get; }
 		public string Url { get { return "http://127.0.0.1:" + Port; } }

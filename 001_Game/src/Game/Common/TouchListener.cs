@@ -56,6 +56,32 @@ namespace Game.Common
 			set { m_onTouchCanceled = value; }
 		}
 
+		/// <summary>
+		/// Reads the pointer each frame. In this build the world point is the screen point (no
+		/// camera turns one into the other), so UseWorldPoint changes nothing.
+		/// </summary>
+		private void Update ()
+		{
+			if (!s_touchesEnabled || !m_touchEnabled) {
+				return;
+			}
+			Vector2 position = new Vector2 (Input.mousePosition.x, Input.mousePosition.y);
+			if (Input.GetMouseButtonDown (0)) {
+				Perform (m_onTouchBegan, position);
+			} else if (Input.GetMouseButton (0)) {
+				Perform (m_onTouchMoved, position);
+			} else if (Input.GetMouseButtonUp (0)) {
+				Perform (m_onTouchEnded, position);
+			}
+		}
+
+		private static void Perform (Action<Vector2> handler, Vector2 position)
+		{
+			if (handler != null) {
+				handler (position);
+			}
+		}
+
 		public void DisabledTouch ()
 		{
 			m_touchEnabled = false;
