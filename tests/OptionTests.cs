@@ -92,7 +92,7 @@ namespace Game.Tests
 				se.value = 0f;
 				Assert.Equal ("5/10", Text ("NewOption_01/BgmVolume"));
 				Assert.Equal ("0/10", Text ("NewOption_01/SeVolume"));
-				Assert.Equal (0.5f, SoundManager.getInstance.GetBgmData ().GetComponent<AudioSource> ().volume);
+				Assert.Equal (0.5f, Host.Find ("BgmDatahome").GetComponent<AudioSource> ().volume);
 				Assert.Equal (0f, SoundManager.getInstance.m_config.seVolume);
 				bgm.value = 1f;
 				Assert.Equal ("10/10", Text ("NewOption_01/BgmVolume"));

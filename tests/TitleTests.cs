@@ -25,7 +25,7 @@ namespace Game.Tests
 				Assert.Equal ("Version : 1.0.0", TestGame.Find<Text> ("Title/Version").text);
 				Assert.Equal ("日本", Utils.GetLocalizationString ("COUNTRY_1"));
 				Host.RunFrames (40);
-				Assert.True (SoundManager.getInstance.GetBgmData ().GetComponent<AudioSource> ().isPlaying);
+				Assert.True (Host.Find ("BgmDatahome").GetComponent<AudioSource> ().isPlaying);
 
 				var user = game.Server.AddUser ("Taro");
 				PlayerPrefs.SetString (RootProxy.DbName + ".User", LitJson.JsonMapper.ToJson (new Game.VO.UserVO.Data { id = user.id, uuid = user.uuid, tag_name = user.tag_name, language = 1 }));

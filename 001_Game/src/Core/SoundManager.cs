@@ -110,11 +110,6 @@ namespace Core
 			m_bgmData.Play (0.0f);
 		}
 
-		public BgmData GetBgmData ()
-		{
-			return m_bgmData;
-		}
-
 		public float GetBgmVolume ()
 		{
 			return m_config.bgmVolume;

@@ -30,11 +30,6 @@ namespace Game.Common
 			s_touchesEnabled = true;
 		}
 
-		public static void DisabledTouches ()
-		{
-			s_touchesEnabled = false;
-		}
-
 		public void UseWorldPoint ()
 		{
 			m_useWorldPoint = true;
@@ -67,18 +62,11 @@ namespace Game.Common
 			}
 			Vector2 position = new Vector2 (Input.mousePosition.x, Input.mousePosition.y);
 			if (Input.GetMouseButtonDown (0)) {
-				Perform (m_onTouchBegan, position);
+				MyMonoBehaviour.SafePerform (m_onTouchBegan, position);
 			} else if (Input.GetMouseButton (0)) {
-				Perform (m_onTouchMoved, position);
+				MyMonoBehaviour.SafePerform (m_onTouchMoved, position);
 			} else if (Input.GetMouseButtonUp (0)) {
-				Perform (m_onTouchEnded, position);
-			}
-		}
-
-		private static void Perform (Action<Vector2> handler, Vector2 position)
-		{
-			if (handler != null) {
-				handler (position);
+				MyMonoBehaviour.SafePerform (m_onTouchEnded, position);
 			}
 		}
 
