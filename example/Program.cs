@@ -45,6 +45,7 @@ namespace Example
 					Run (line.Trim ());
 				}
 			}
+			Directory.Delete (Application.persistentDataPath, true);
 		}
 
 		private static void Run (string line)
