@@ -4,14 +4,7 @@ namespace Game.Model
 {
 	public class GalleryProxy : BaseProxy
 	{
-		public class AchievementCountResponse
-		{
-			public int count;
-		}
-
 		private static GalleryProxy s_instance;
-
-		private int m_achievementCount;
 
 		public static GalleryProxy GetInstance {
 			get {
@@ -24,14 +17,7 @@ namespace Game.Model
 
 		public void RequestAchievementCount (MyMonoBehaviour.Callback done)
 		{
-			Request ("/api/achievements/count", (byte[] bytes) => {
-				m_achievementCount = ParseVO<AchievementCountResponse> (bytes, false).count;
-			}, done);
-		}
-
-		public int GetAchievementCount ()
-		{
-			return m_achievementCount;
+			Request ("/api/achievements/count", null, done);
 		}
 	}
 }

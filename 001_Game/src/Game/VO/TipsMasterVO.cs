@@ -32,11 +32,6 @@ namespace Game.VO
 			return m_data.code;
 		}
 
-		public DisplayScene GetDisplayScene ()
-		{
-			return (DisplayScene)m_data.display_scene;
-		}
-
 		public string GetTextKey ()
 		{
 			return m_data.text_key;
