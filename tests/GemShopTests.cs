@@ -78,7 +78,7 @@ namespace Game.Tests
 				Assert.False (NowLoading.IsOpen ());
 				Assert.Equal (1, opened);
 				Assert.Equal ("01:00:00", Text ("GemShop01/OfferTime"));
-				Assert.Equal ("CAMPAIGN_1_TITLE", Text ("GemShop01/Campaign/Title"));
+				Assert.Equal ("Bonus gem campaign", Text ("GemShop01/Campaign/Title"));
 				Host.RunFrames (60);
 				Assert.Equal ("00:59:59", Text ("GemShop01/OfferTime"));
 

@@ -71,7 +71,7 @@ namespace Game.Tests
 				Prepare (game);
 				game.LoadScene ("GotoUpgrade");
 				Host.RunFrames (3);
-				Assert.Equal ("TIPS_2", TestGame.Find<Text> ("Loading/Tips").text);
+				Assert.Equal ("お店を改装するとお客さんが増えます。", TestGame.Find<Text> ("Loading/Tips").text);
 				AssertLoaded (false, "cafe/kitchen");
 				Assert.True (NowLoading.IsOpen ());
 
@@ -111,7 +111,7 @@ namespace Game.Tests
 			Prepare (game);
 			game.LoadScene ("ReloadStage");
 			Host.RunFrame ();
-			Assert.Equal ("TIPS_3", TestGame.Find<Text> ("Loading/Tips").text);
+			Assert.Equal ("注文をよく見て調理しましょう。", TestGame.Find<Text> ("Loading/Tips").text);
 			Assert.True (Host.RunUntil (() => Host.ActiveScene == "Stage", 600));
 		}
 

@@ -190,7 +190,7 @@ namespace Game.Tests
 				Assert.Null (Host.Find ("Title/Popups/DataDownloadWindow"));
 				Assert.Null (Alert ());
 				Host.PressKey (KeyCode.Escape);
-				Assert.Equal ("COMMON_QUIT_APPLICATION", Alert ());
+				Assert.Equal ("アプリを終了しますか？", Alert ());
 				Assert.False (Application.QuitCalled);
 				TestGame.Find<AlertBox> ("Title/Popups/AlertBox").OnOk ();
 				Assert.True (Application.QuitCalled);

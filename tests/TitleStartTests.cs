@@ -108,7 +108,7 @@ namespace Game.Tests
 				game.Server.Maintenance = true;
 				TestGame.Find<Game.Scene.TitleScene> ("Title").OnGameStart ();
 				Assert.True (Host.RunUntil (() => Alert () != null, 60));
-				Assert.Equal ("ERROR_DATA_DOWNLOAD_FAILED", Alert ());
+				Assert.Equal ("データのダウンロードに失敗しました。", Alert ());
 				Assert.Null (Host.Find ("Title/Popups/Guidelines"));
 				Assert.Null (Host.Find ("Title/Popups/InputName"));
 
