@@ -123,7 +123,6 @@ namespace UnityEngine
 	{
 		public static float deltaTime { get { return 1f / 60f; } }
 		public static float time { get { return (float)Host.Now; } }
-		public static float unscaledTime { get { return (float)Host.Now; } }
 		public static float realtimeSinceStartup { get { return (float)Host.Now; } }
 		public static int frameCount { get { return Host.frameCount; } }
 	}
@@ -131,18 +130,11 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { Console.Error.WriteLine(message); }
-		public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
-		public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
 	}
 
 	public static class Mathf
 	{
 		public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
 		public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
-		public static float Abs(float f) { return Math.Abs(f); }
-		public static float Min(float a, float b) { return a < b ? a : b; }
-		public static float Max(float a, float b) { return a > b ? a : b; }
-		public static int RoundToInt(float f) { return (int)Math.Round(f); }
-		public static int FloorToInt(float f) { return (int)Math.Floor(f); }
 	}
 }

@@ -79,7 +79,6 @@ namespace UnityEngine
 			time = 0;
 		}
 
-		public void Pause() { isPlaying = false; }
 
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { PlayedOneShots.Add(clip); }
 

@@ -5,40 +5,31 @@ namespace UnityEngine
 	{
 		// Seconds of the current state; set from a prefab field.
 		public float length = 1f;
-		string state = "";
 		float stateTime;
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
-			return new AnimatorStateInfo { normalizedTime = stateTime / length, name = state };
+			return new AnimatorStateInfo { normalizedTime = stateTime / length };
 		}
 
 		public void Play(string stateName) { Play(stateName, 0, 0f); }
 
 		public void Play(string stateName, int layer, float normalizedTime)
 		{
-			state = stateName;
 			stateTime = normalizedTime * length;
 		}
-
-		public void SetTrigger(string name) { stateTime = 0; }
 
 		internal override void Tick() { stateTime += Time.deltaTime; }
 	}
 
 	public struct AnimatorStateInfo
 	{
-		internal string name;
-
 		public float normalizedTime { get; internal set; }
-
-		public bool IsName(string name) { return this.name == name; }
 	}
 
 	public sealed class Canvas : Behaviour
 	{
 		public bool overrideSorting { get; set; }
-		public int sortingOrder { get; set; }
 	}
 
 	public sealed class Sprite : Object

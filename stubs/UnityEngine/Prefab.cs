@@ -64,7 +64,6 @@ namespace UnityEngine
 			}
 		}
 
-		public string[] GetAllAssetNames() { return entries.Keys.ToArray(); }
 
 		public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
 

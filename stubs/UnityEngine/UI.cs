@@ -96,7 +96,6 @@ namespace UnityEngine.UI
 		string m_text = "";
 
 		public virtual string text { get { return m_text; } set { m_text = value; } }
-		public int fontSize { get; set; } = 14;
 	}
 
 	public class Image : MaskableGraphic
@@ -174,12 +173,6 @@ namespace UnityEngine.UI
 	public class InputField : Selectable
 	{
 		public string text { get; set; } = "";
-		public int characterLimit { get; set; }
-	}
-
-	public class Toggle : Selectable
-	{
-		public bool isOn { get; set; }
 	}
 
 	public class ScrollRect : UIBehaviour

@@ -142,18 +142,8 @@ namespace Game.Model
 		/// </summary>
 		public IEnumerator CheckUser (MyMonoBehaviour.Callback onChecked, MyMonoBehaviour.Callback onError, bool loadMasters)
 		{
-			bool done = false;
 			bool checkedUser = false;
-			ApiLoader.GetInstance ().Load ("/api/users/check", (byte[] bytes) => {
-				SetUser (bytes);
-				checkedUser = done = true;
-			}, (UnityEngine.Networking.UnityWebRequest www) => {
-				done = true;
-			}, 0L);
-
-			while (!done) {
-				yield return null;
-			}
+			yield return LoadUserFromServer ("/api/users/check", (bool loaded) => checkedUser = loaded);
 
 			if (!checkedUser) {
 				MyMonoBehaviour.SafePerform (onError);
@@ -171,20 +161,29 @@ namespace Game.Model
 		/// </summary>
 		public IEnumerator RecoveryData (MyMonoBehaviour.Callback onRecovered, MyMonoBehaviour.Callback onError)
 		{
-			bool done = false;
 			bool recovered = false;
-			ApiLoader.GetInstance ().Load ("/api/users/recovery", (byte[] bytes) => {
+			yield return LoadUserFromServer ("/api/users/recovery", (bool loaded) => recovered = loaded);
+
+			MyMonoBehaviour.SafePerform (recovered ? onRecovered : onError);
+		}
+
+		/// <summary>
+		/// Keeps the user the API answers; onDone tells whether it did.
+		/// </summary>
+		private IEnumerator LoadUserFromServer (string apiPath, Action<bool> onDone)
+		{
+			bool done = false;
+			ApiLoader.GetInstance ().Load (apiPath, (byte[] bytes) => {
 				SetUser (bytes);
-				recovered = done = true;
+				onDone (done = true);
 			}, (UnityEngine.Networking.UnityWebRequest www) => {
 				done = true;
+				onDone (false);
 			}, 0L);
 
 			while (!done) {
 				yield return null;
 			}
-
-			MyMonoBehaviour.SafePerform (recovered ? onRecovered : onError);
 		}
 
 		/// <summary>
