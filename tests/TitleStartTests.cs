@@ -127,5 +127,29 @@ namespace Game.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void TheBackKeyOnAnOkAlertDoesWhatOkDoes ()
+		{
+			using (var game = new TestGame ()) {
+				StartRegistered (game);
+				game.Server.Maintenance = true;
+				TestGame.Find<Game.Scene.TitleScene> ("Title").OnGameStart ();
+				Assert.True (Host.RunUntil (() => Alert () != null, 60));
+				game.Server.Maintenance = false;
+				Host.PressKey (KeyCode.Escape);
+				Assert.True (Host.RunUntil (() => Host.ActiveScene == "GotoTitle", 60));
+				Assert.True (Host.RunUntil (() => Host.ActiveScene == "Title" && (TestGame.Find<Text> ("Title/Version").text ?? "").StartsWith ("Version"), 600));
+
+				// The quit alert's back key only closes it; the start goes on from there.
+				Host.PressKey (KeyCode.Escape);
+				Assert.Equal ("アプリを終了しますか？", Alert ());
+				Host.PressKey (KeyCode.Escape);
+				Assert.Null (Alert ());
+				Assert.False (Application.QuitCalled);
+				TestGame.Find<Game.Scene.TitleScene> ("Title").OnGameStart ();
+				Assert.True (Host.RunUntil (() => Host.ActiveScene == "GotoHome", 600));
+			}
+		}
 	}
 }

@@ -49,7 +49,8 @@ namespace Game.Common
 
 		protected override void Initialize ()
 		{
-			SetBackButton (OnCancel);
+			// With no cancel button, the back key does what the only button does.
+			SetBackButton (m_cancelButton.activeSelf ? (Callback)OnCancel : OnOk);
 		}
 
 		public void OnOk ()
