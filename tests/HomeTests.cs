@@ -183,6 +183,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void WithFourBannersATapGivesTheTouchBackForTheNextSwipe ()
+		{
+			using (var game = new TestGame ()) {
+				StartGame (game, user => game.Server.MasterRows ["banners"].AsArray ().Add (System.Text.Json.Nodes.JsonNode.Parse ("{\"code\":4,\"image_url\":\"banners/4.png\"}")));
+				Host.RunFrames (5);
+				Image[] dots = Host.Find ("Home/Banner/Counter").GetComponentsInChildren<Image> ();
+				Assert.Equal (new[] { "Selected", "NotSelected", "NotSelected", "NotSelected" }, dots.Select (d => d.sprite.name));
+
+				// A tap on the banner shown, through the Home scene's handler, then a drag of 110 units.
+				Swipe (0);
+				Shown ().GetComponent<Button> ().onClick.Invoke ();
+				Swipe (0, -110);
+				Assert.True (Host.RunUntil (() => !Sliding (), 60));
+				Assert.Equal (1, Shown ().GetImageNumber ());
+			}
+		}
+
+		[Fact]
 		public void ANewCatAppearsAfterItsEffects ()
 		{
 			using (var game = new TestGame ()) {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Game.Common
@@ -8,7 +9,7 @@ namespace Game.Common
 	/// </summary>
 	public class TouchListener : MonoBehaviour
 	{
-		private static bool s_touchesEnabled = true;
+		private static readonly List<TouchListener> s_disabledListeners = new List<TouchListener> ();
 
 		private bool m_touchEnabled = true;
 		private bool m_useWorldPoint;
@@ -23,11 +24,14 @@ namespace Game.Common
 		}
 
 		/// <summary>
-		/// Gives the touches back to every listener.
+		/// Gives the touches back to every listener that DisabledTouch turned off.
 		/// </summary>
 		public static void EnabledTouches ()
 		{
-			s_touchesEnabled = true;
+			foreach (TouchListener listener in s_disabledListeners) {
+				listener.m_touchEnabled = true;
+			}
+			s_disabledListeners.Clear ();
 		}
 
 		public void UseWorldPoint ()
@@ -57,7 +61,7 @@ namespace Game.Common
 		/// </summary>
 		private void Update ()
 		{
-			if (!s_touchesEnabled || !m_touchEnabled) {
+			if (!m_touchEnabled) {
 				return;
 			}
 			Vector2 position = new Vector2 (Input.mousePosition.x, Input.mousePosition.y);
@@ -73,6 +77,7 @@ namespace Game.Common
 		public void DisabledTouch ()
 		{
 			m_touchEnabled = false;
+			s_disabledListeners.Add (this);
 		}
 
 		public void EnabledTouch ()

@@ -30,6 +30,8 @@ namespace Game.Scene
 		private void OnClickBanner (BannerMasterVO banner)
 		{
 			PlaySe (Core.SoundManager.Se.Tap);
+			// Nothing opens here to give the touches back on its close.
+			Game.Common.TouchListener.EnabledTouches ();
 		}
 
 		private void PutCats ()
