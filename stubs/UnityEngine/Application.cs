@@ -81,13 +81,6 @@ namespace UnityEngine
 			Save();
 		}
 
-		public static void DeleteAll()
-		{
-			store = new Store();
-			loadedFrom = Application.persistentDataPath;
-			Save();
-		}
-
 		public static void Save()
 		{
 			Directory.CreateDirectory(Application.persistentDataPath);

@@ -71,7 +71,6 @@ namespace UnityEngine.Networking
 	{
 		readonly HttpMethod method;
 		readonly HttpContent content;
-		readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
 		UnityWebRequestAsyncOperation operation;
 
 		UnityWebRequest(string url, HttpMethod method, HttpContent content)
@@ -100,18 +99,10 @@ namespace UnityEngine.Networking
 		public float downloadProgress { get; private set; }
 		public ulong downloadedBytes { get; private set; }
 
-		public void SetRequestHeader(string name, string value) { headers.Add(new KeyValuePair<string, string>(name, value)); }
-
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
 			operation = new UnityWebRequestAsyncOperation { webRequest = this };
 			var m = new HttpRequestMessage(method, url) { Content = content };
-			foreach (var h in headers)
-			{
-				if (content != null && h.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
-					content.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse(h.Value);
-				else m.Headers.TryAddWithoutValidation(h.Key, h.Value);
-			}
 			ulong sent = content == null ? 0 : (ulong)content.ReadAsByteArrayAsync().Result.Length;
 			Http.Start(m, r =>
 			{

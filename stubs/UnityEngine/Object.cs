@@ -272,10 +272,6 @@ namespace UnityEngine
 			m_parent = null;
 		}
 
-		public int childCount { get { return children.Count; } }
-
-		public Transform GetChild(int index) { return children[index]; }
-
 		public Transform Find(string path)
 		{
 			var t = this;
@@ -334,11 +330,6 @@ namespace UnityEngine
 		public void StopCoroutine(Coroutine routine)
 		{
 			if (routine is not null) routine.done = true;
-		}
-
-		public void StopAllCoroutines()
-		{
-			foreach (var c in Host.coroutines) if (c.owner == this) c.done = true;
 		}
 	}
 

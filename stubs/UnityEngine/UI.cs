@@ -5,9 +5,6 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.Events
 {
-	public delegate void UnityAction();
-	public delegate void UnityAction<T0>(T0 arg0);
-
 	public abstract class UnityEventBase
 	{
 		readonly List<(GameObject target, string method, string argument)> persistent = new List<(GameObject, string, string)>();
@@ -35,29 +32,17 @@ namespace UnityEngine.Events
 
 	public class UnityEvent : UnityEventBase
 	{
-		readonly List<UnityAction> calls = new List<UnityAction>();
-
-		public void AddListener(UnityAction call) { calls.Add(call); }
-		public void RemoveAllListeners() { calls.Clear(); }
-
 		public void Invoke()
 		{
 			InvokePersistent(null, false);
-			foreach (var c in calls.ToArray()) c();
 		}
 	}
 
 	public class UnityEvent<T0> : UnityEventBase
 	{
-		readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
-
-		public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-		public void RemoveAllListeners() { calls.Clear(); }
-
 		public void Invoke(T0 arg0)
 		{
 			InvokePersistent(arg0, true);
-			foreach (var c in calls.ToArray()) c(arg0);
 		}
 	}
 }
