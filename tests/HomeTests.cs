@@ -201,6 +201,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void WithNoBannersHomeOpensWithoutTheBannerSwipe ()
+		{
+			using (var game = new TestGame ()) {
+				StartGame (game, user => game.Server.MasterRows ["banners"].AsArray ().Clear ());
+				Host.RunFrames (5);
+				Assert.NotNull (Host.Find ("Home/Cat"));
+				Assert.Null (Host.Find ("BannerControllerTouchListener"));
+			}
+		}
+
+		[Fact]
 		public void ANewCatAppearsAfterItsEffects ()
 		{
 			using (var game = new TestGame ()) {

@@ -115,7 +115,7 @@ namespace Game.View.HomeParts {
         }
 
         public void Open() {
-            if(m_bannerMasters == null) {
+            if(m_bannerMasters == null || m_bannerMasters.Length == 0) {
                 return;
             }
 
@@ -422,6 +422,8 @@ namespace Game.View.HomeParts {
         }
 
         private void SwipeCancel(Vector2 pos) {
+            // A canceled swipe settles like one that ended where it was canceled.
+            SwipeEnd(pos);
             m_isBannerSwiping = false;
         }
 
