@@ -79,6 +79,13 @@ namespace Game.Tests
 				Host.RunFrames (3);
 				// 10 samples a frame: 1..10, 11..20, then back to frame 15: 16..20, 16..20.
 				Assert.Equal (new float[] { 16, 17, 18, 19, 20, 16, 17, 18, 19, 20 }, bgm.GetComponent<AudioSource> ().LastBlock);
+
+				// With a delay of 1 s, the clip is first pulled a second after Play.
+				BgmData late = BgmData.Create ("test", 15);
+				float played = Time.realtimeSinceStartup;
+				late.Play (1.0f);
+				Assert.True (Host.RunUntil (() => late.GetComponent<AudioSource> () != null && late.GetComponent<AudioSource> ().LastBlock != null, 120));
+				Assert.InRange (Time.realtimeSinceStartup - played, 1.0f, 1.1f);
 			}
 		}
 

@@ -65,12 +65,21 @@ namespace UnityEngine
 		public bool loop { get; set; }
 		public AudioClip clip { get; set; }
 		public bool isPlaying { get; private set; }
+		float delay;
 
 		public void Play()
 		{
 			if (clip == null) return;
 			isPlaying = true;
+			delay = 0;
 			clip.setPosition?.Invoke(0);
+		}
+
+		// Plays after delay seconds of the frame loop; a delay of 0 or less plays at once.
+		public void PlayDelayed(float delay)
+		{
+			Play();
+			this.delay = delay;
 		}
 
 		public void Stop()
@@ -85,6 +94,7 @@ namespace UnityEngine
 		internal override void Tick()
 		{
 			if (!isPlaying || clip == null) return;
+			if (delay > 0) { delay -= Time.deltaTime; return; }
 			if (clip.stream && clip.reader != null)
 			{
 				int frames = (int)Math.Round(clip.frequency * Time.deltaTime);

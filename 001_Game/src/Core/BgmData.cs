@@ -177,13 +177,16 @@ namespace Core
 			m_audioSource.loop = true;
 			m_audioSource.clip = m_clip;
 			m_audioSource.volume = m_volume;
-			m_audioSource.Play ();
+			m_audioSource.PlayDelayed (blankTime);
 		}
 
 		private void OnAudioRead (float[] data)
 		{
-			// The first 30 read callbacks output silence, whatever the buffer size.
-			if (m_frameCounter < 30) {
+			// Dispose may null m_samples while the audio thread is in here, so one reference is read.
+			float[] samples = m_samples;
+			// The first 30 read callbacks output silence, whatever the buffer size, and so does
+			// every callback after Dispose.
+			if (m_frameCounter < 30 || samples == null) {
 				for (int i = 0; i < data.Length; i++) {
 					data [i] = 0;
 				}
@@ -192,13 +195,13 @@ namespace Core
 			}
 
 			for (int i = 0; i < data.Length; i++) {
-				if (m_bgmPosition >= m_samples.Length) {
+				if (m_bgmPosition >= samples.Length) {
 					// Samples are interleaved, so the frame index is scaled by the channel count;
 					// in stereo, loopIndex 1000 resumes at element 2000.
 					m_bgmPosition = m_bgmLoopIndex * m_cannels;
 				}
 
-				data [i] = m_samples [m_bgmPosition];
+				data [i] = samples [m_bgmPosition];
 				m_bgmPosition += 1;
 			}
 		}
