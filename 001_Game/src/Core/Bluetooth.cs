@@ -18,7 +18,7 @@ namespace Core
 		private static Callback s_callback;
 		private static bool s_initialized;
 
-		#if UNITY_ANDROID||UNITY_IOS
+		#if UNITY_ANDROID
 		private static State s_state = State.On;
 
 		public static void Initialize (Callback callback)
@@ -74,6 +74,6 @@ namespace Core
 				Bluetooth.OnStateUpdated(result);
 			}
 		}
-		#endif // UNITY_ANDROID||UNITY_IOS
+		#endif // UNITY_ANDROID
 	}
 }

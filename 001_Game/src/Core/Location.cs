@@ -19,7 +19,7 @@ namespace Core
 		private static readonly string s_mdPermissionRequestKey = "MdPermissionRequest";
 
 		private static Callback s_callback;
-		#if UNITY_ANDROID||UNITY_IOS
+		#if UNITY_ANDROID
 		private static bool s_initialized;
 		private static Status s_status = Status.Authorized;
 
@@ -122,6 +122,6 @@ namespace Core
 				Location.OnStatusUpdated(result);
 			}
 		}
-		#endif // UNITY_ANDROID||UNITY_IOS
+		#endif // UNITY_ANDROID
 	}
 }
