@@ -151,15 +151,14 @@ namespace Game.View.HomeParts {
         /// <summary>
         /// Loads the side slots with the neighbours of the current banner, wrapping at both ends.
         /// With 4 masters and current 0, pre shows 3 and next shows 1; with current 3, pre shows 2
-        /// and next shows 0. The names preIndex and nextIndex hold current+1 and current-1
-        /// respectively.
+        /// and next shows 0.
         /// </summary>
         private void ChangeBannerImages() {
             var isFirstBanner = m_currentBanner.GetImageNumber() == 0;
             var isLastBanner = m_currentBanner.GetImageNumber() == m_bannerMasters.Length - 1;
             var lastIndex = m_bannerMasters.Length - 1;
-            var preIndex = m_currentBanner.GetImageNumber() + 1;
-            var nextIndex = m_currentBanner.GetImageNumber() - 1;
+            var nextIndex = m_currentBanner.GetImageNumber() + 1;
+            var preIndex = m_currentBanner.GetImageNumber() - 1;
 
             // Side images are hidden before their URLs change.
             m_preBanner.GetWWWImage().Invisible();
@@ -170,23 +169,23 @@ namespace Game.View.HomeParts {
                 SetBannerIcon(m_preBanner, m_bannerMasters[lastIndex]);
                 m_preBanner.SetImageNumber(lastIndex);
                 //次のバナーが二番目のバナーを指す
-                SetBannerIcon(m_nextBanner, m_bannerMasters[preIndex]);
-                m_nextBanner.SetImageNumber(preIndex);
+                SetBannerIcon(m_nextBanner, m_bannerMasters[nextIndex]);
+                m_nextBanner.SetImageNumber(nextIndex);
             } else if(isLastBanner) {
                 //前のバナーが最後の一つ前のバナーを指す
-                SetBannerIcon(m_preBanner, m_bannerMasters[nextIndex]);
-                m_preBanner.SetImageNumber(nextIndex);
+                SetBannerIcon(m_preBanner, m_bannerMasters[preIndex]);
+                m_preBanner.SetImageNumber(preIndex);
                 //次のバナーが最初のバナーを指す
                 SetBannerIcon(m_nextBanner, m_bannerMasters[0]);
                 m_nextBanner.SetImageNumber(0);
             } else {
                 // 前のバナー
-                SetBannerIcon(m_preBanner, m_bannerMasters[nextIndex]);
-                m_preBanner.SetImageNumber(nextIndex);
+                SetBannerIcon(m_preBanner, m_bannerMasters[preIndex]);
+                m_preBanner.SetImageNumber(preIndex);
 
                 // 次のバナー
-                SetBannerIcon(m_nextBanner, m_bannerMasters[preIndex]);
-                m_nextBanner.SetImageNumber(preIndex);
+                SetBannerIcon(m_nextBanner, m_bannerMasters[nextIndex]);
+                m_nextBanner.SetImageNumber(nextIndex);
             }
 
             ReplaceBannerSelectedImage();
