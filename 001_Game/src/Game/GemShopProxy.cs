@@ -437,8 +437,7 @@ namespace Game
 
 					if (product.availableToPurchase)
 					{
-						var temp = product;
-						var infoProduct = m_products.Find(p => (p.GetProductId() == temp.definition.storeSpecificId));
+						var infoProduct = m_products.Find(p => (p.GetProductId() == product.definition.storeSpecificId));
 						if (infoProduct != null)
 						{
 							infoProduct.SetIsoCurrencyCode(product.metadata.isoCurrencyCode);

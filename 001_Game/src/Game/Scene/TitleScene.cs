@@ -119,7 +119,7 @@ namespace Game.Scene
 
 			// Round-trips the stored language number through the enum; a number with no matching
 			// member still casts and is passed on unchanged.
-			masterProxy.CreateOwnLanguages ((LanguageMasterVO.LANGUAGE)(int)Enum.ToObject (typeof(LanguageMasterVO.LANGUAGE), language));
+			masterProxy.CreateOwnLanguages ((LanguageMasterVO.LANGUAGE)Enum.ToObject (typeof(LanguageMasterVO.LANGUAGE), language));
 
 			LocalizeText[] texts = gameObject.GetComponentsInChildren<LocalizeText> (true);
 
@@ -202,7 +202,7 @@ namespace Game.Scene
 
 		public void OnPlayMovie ()
 		{
-			bool playResult = Handheld.PlayFullScreenMovie (MOVIE_NAME, Color.black, FullScreenMovieControlMode.CancelOnInput);
+			Handheld.PlayFullScreenMovie (MOVIE_NAME, Color.black, FullScreenMovieControlMode.CancelOnInput);
 		}
 
 		#region OnClickCallbacks
@@ -611,7 +611,7 @@ namespace Game.Scene
 		private void RegisterUserInfo(UserVO.Info userInfo) {
 			// Applies the chosen language locally before registration is sent, so registration
 			// errors are shown in that language.
-			m_masterProxy.CreateOwnLanguages ((LanguageMasterVO.LANGUAGE)(int)Enum.ToObject(typeof(LanguageMasterVO.LANGUAGE), userInfo.language));
+			m_masterProxy.CreateOwnLanguages ((LanguageMasterVO.LANGUAGE)Enum.ToObject(typeof(LanguageMasterVO.LANGUAGE), userInfo.language));
 			m_userProxy.UserRegistration(Utils.CreateUUID(), userInfo, OnRegisterUserInfo, OnErrorRegisterUserInfo);
 		}
 		private void OnRegisterUserInfo() {

@@ -148,7 +148,7 @@ namespace Game.View.Common
 				MasterProxy masterProxy = RootProxy.GetInstance.GetMasterProxy ();
 				// Converts the int language id to the LANGUAGE enum; an id with no matching member
 				// still casts, with no error.
-				masterProxy.CreateOwnLanguages ( (LanguageMasterVO.LANGUAGE)(int)Enum.ToObject (typeof(LanguageMasterVO.LANGUAGE), userInfo.language));	
+				masterProxy.CreateOwnLanguages ( (LanguageMasterVO.LANGUAGE)Enum.ToObject (typeof(LanguageMasterVO.LANGUAGE), userInfo.language));	
 			}
 			NowLoading.Open ();
 			UserProxy userProxy = RootProxy.GetInstance.GetUserProxy ();
