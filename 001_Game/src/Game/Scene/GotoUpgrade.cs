@@ -33,9 +33,9 @@ namespace Game.Scene
 			{
                 ShowLoading(true, TipsMasterVO.DisplayScene.GotoUpgrade);
 
-                Loading lding = Loading.GetCurrentSource();
-                if (lding != null) {
-                    lding.CloseAnimation(LoadAssets);
+                Loading loading = Loading.GetCurrentSource();
+                if (loading != null) {
+                    loading.CloseAnimation(LoadAssets);
                 }
             }
             else
@@ -58,12 +58,12 @@ namespace Game.Scene
             // into one OnComplete call.
             StartCoroutine(MonitoringLoadedMaster());
 
-            CookingProxy GetProxy = CookingProxy.GetInstance;
+            CookingProxy proxy = CookingProxy.GetInstance;
 
             List<Action> callbacks = new List<Action>()
             {
-                GetProxy.LoadStageMasters,
-                GetProxy.ResetCookwareVO,
+                proxy.LoadStageMasters,
+                proxy.ResetCookwareVO,
                 LoadedMasters,
             };
             

@@ -369,12 +369,12 @@ namespace Game.Scene
 			string keyword = GameUtils.GetSupportKeyword(tag);
 			string uuidFile = Path.Combine(Core.UnityUtils.GetPersistentDataPath(), "support.html");
 
-			Dictionary<string, string> tagnamePaaarams = new Dictionary<string, string> () {
+			Dictionary<string, string> tagnameParams = new Dictionary<string, string> () {
 				{ "tagname", tag },
 				{ "k", keyword },
 			};
 
-			Utils.CreatePostHtml(uuidFile, GameUrls.GetSupportUrl(), tagnamePaaarams);
+			Utils.CreatePostHtml(uuidFile, GameUrls.GetSupportUrl(), tagnameParams);
 			browsr.Open("file://" + uuidFile);
 
 			SetPopup(asset);
